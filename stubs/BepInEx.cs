@@ -13,7 +13,6 @@ namespace BepInEx
     {
         public string GUID { get; } = GUID;
         public string Name { get; } = Name;
-        public string Version { get; } = Version;
     }
 }
 
