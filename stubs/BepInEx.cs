@@ -9,10 +9,17 @@ using BepInEx.Logging;
 namespace BepInEx
 {
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class BepInPlugin(string GUID, string Name, string Version) : Attribute
+    public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; } = GUID;
-        public string Name { get; } = Name;
+        /// <summary>The version is part of the attribute's form; nothing here reads it.</summary>
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+        }
+
+        public string GUID { get; }
+        public string Name { get; }
     }
 }
 
