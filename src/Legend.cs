@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ProjectM;
+using ProjectM.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using ProjectM;
+using ProjectM.UI;
 using TMPro;
 using UnityEngine;
 
