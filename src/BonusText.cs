@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ProjectM.UI;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace HorseAppraiser
 {

@@ -1,5 +1,3 @@
-using HarmonyLib;
-using BepInEx;
 using Unity.Entities;
 using ProjectM;
 using ProjectM.Shared;

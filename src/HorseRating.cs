@@ -1,20 +1,8 @@
-using HarmonyLib;
-using BepInEx;
 using ProjectM;
-using ProjectM.Shared;
-using Unity.Entities;
 using System.Collections.Generic;
-using Unity.Mathematics;
 using ProjectM.UI;
-using TMPro;
-
 using UnityEngine;
-using UnityEngine.UI;
-using Object = UnityEngine.Object;
-using System;
-using Il2CppSystem.Globalization;
 using System.Text.RegularExpressions;
-
 
 namespace HorseAppraiser
 {

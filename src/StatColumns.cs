@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ProjectM.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using Il2CppInterop.Runtime;
 
 namespace HorseAppraiser
 {

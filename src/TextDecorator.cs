@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using ProjectM.UI;
 using TMPro;
-using UnityEngine;
 
 namespace HorseAppraiser;
 

@@ -37,9 +37,3 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         }
     }
 }
-
-namespace Il2CppSystem.Globalization
-{
-    /// <summary>The game's IL2CPP culture type; only here so that the namespace exists.</summary>
-    public class CultureInfo { }
-}
