@@ -67,8 +67,8 @@ namespace HorseAppraiser
                 bool wideSpacing = stat.Data.Value >= 10f || stat.Data.ValueRange.y >= 10f;
                 // Percentages that round to 100 or more get a second space before the maximum. For
                 // example, 99.6 rounds to 100.
-                bool centennial = Mathf.RoundToInt(percentOfMax) >= 100;
-                int slashGap = 1 + (centennial ? 1 : 0);
+                bool threeDigitPercent = Mathf.RoundToInt(percentOfMax) >= 100;
+                int slashGap = 1 + (threeDigitPercent ? 1 : 0);
                 string slashPadding = showPercent ? new string(' ', slashGap) : string.Empty;
                 // The alpha tag makes the padding transparent, so it takes up width without
                 // showing.

@@ -59,10 +59,10 @@ internal static class Legend
         var go = UnityEngine.Object.Instantiate(original, original.transform.parent);
         go.name = ObjectName;
 
-        var clone = go.GetComponent<LocalizedText>();
+        var localizedText = go.GetComponent<LocalizedText>();
         // Removed at once rather than at frame end, so localisation cannot overwrite the text set
         // on the clone.
-        if (clone != null) UnityEngine.Object.DestroyImmediate(clone);
+        if (localizedText != null) UnityEngine.Object.DestroyImmediate(localizedText);
 
         var tmp = go.GetComponent<TextMeshProUGUI>();
         if (tmp == null)
@@ -102,9 +102,9 @@ internal static class Legend
 
         // Lowest bottom edge found so far; starting at MaxValue lets the first Min take the
         // Description's bottom.
-        var top = float.MaxValue;
+        var lowestBottom = float.MaxValue;
         GetWorldBounds(source, out var sourceTop, out var bottom, out var centerX);
-        top = Math.Min(top, bottom);
+        lowestBottom = Math.Min(lowestBottom, bottom);
 
         // Elements that are null or lack a RectTransform are skipped; the fill's parent is checked
         // too.
@@ -116,7 +116,7 @@ internal static class Legend
                 continue;
             }
             GetWorldBounds(srt, out var _, out var b, out var _);
-            top = Math.Min(top, b);
+            lowestBottom = Math.Min(lowestBottom, b);
         }
 
         // Half the Description's world height. Example: top 500 and bottom 460 give 20; with the
@@ -129,7 +129,7 @@ internal static class Legend
         var height = tmp.preferredHeight;
         if (Math.Abs(rt.sizeDelta.y - height) > 0.5f) rt.sizeDelta = new Vector2(rt.sizeDelta.x, height);
 
-        var worldPos = new Vector3(centerX, top - centerShift, rt.position.z);
+        var worldPos = new Vector3(centerX, lowestBottom - centerShift, rt.position.z);
         // Moves only when off by more than 0.01 units (0.0001 squared), so a settled line is not
         // reassigned on every call.
         if ((rt.position - worldPos).sqrMagnitude > 0.0001f) rt.position = worldPos;

@@ -39,7 +39,7 @@ internal static class TextDecorator
         if (textComp == null) return string.Empty;
         string text = null;
         // The stashed base is preferred over the label, which may be showing our decorated text.
-        if (_decorations.TryGetValue(textComp.Pointer, out var current)) text = current.Base;
+        if (_decorations.TryGetValue(textComp.Pointer, out var deco)) text = deco.Base;
         text ??= GetTmp(textComp)?.text;
         return text == null ? string.Empty : TagRegex.Replace(text, string.Empty);
     }
